@@ -1,0 +1,139 @@
+using System;
+using System.Linq;
+using System.Text;
+
+namespace MqHRITActionExec
+{
+    class MqActiveDirectory
+    {
+        public  bool HandleADTask(MqCenX20.IMqCenApp cenApp, MqCenX20.CMqProject actionsProject, MqAction actTemp, MqDBTools404.CMqDataStore actionsDB, string execMode)
+        {
+            string commandLine;
+            MqCommand mqComand;
+            MqMacroHelper mqMacroHelper;
+            MqLogToFile mqLogToFile;
+
+            try
+            {
+                actTemp.ExecStart = DateTime.Now;
+                commandLine = GetCommandLine(actTemp);
+                if (commandLine != "")
+                {
+                    mqMacroHelper = new MqMacroHelper();
+                    commandLine = mqMacroHelper.ResolveMacros(commandLine, false, actTemp.ActionID, actionsProject, cenApp);
+
+                    if (execMode == "2" || execMode == "3")
+                    {
+                        mqLogToFile = new MqLogToFile(cenApp);
+                        mqLogToFile.LogAction("Running Action " + actTemp.ActionID + " in log mode - Active Directory action would have been run with "+commandLine);
+                    }
+                    if (execMode != "2")
+                    {
+                        mqComand = new MqCommand();
+                        mqComand.RunCommand(commandLine);
+                    }
+                }
+                actTemp.ExecStatus = (int)MqAction.Status.Closed;
+                actTemp.ExecEnd = DateTime.Now;
+                return actTemp.Save(actionsDB);
+            }
+            catch (Exception ex)
+            {
+                MqUtilsNET.MqEventLog.LogError(MqUtilsNET.MqException.Wrap(ex));
+                return false;
+            }
+        }
+
+        private string GetCommandLine(MqAction actTemp)
+        {
+            string activeDirectoryCommandLine = "";
+            string launcherPath;
+            try
+            {
+                activeDirectoryCommandLine = "";
+                launcherPath = "\"" + System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\DirectoryServicesAdapter.Launcher.exe\" ";
+
+                switch (actTemp.ActionTask)
+                {
+                    case (int)MqAction.ADTask.NewUser:
+                        activeDirectoryCommandLine = launcherPath + "/new /d=\"" + Arg(actTemp.ADActionInfo.Domain) + "\" /ou=\"" + Arg(actTemp.ADActionInfo.OU) + "\" /u=\"" + Arg(actTemp.ADActionInfo.UserName) + "\" /up=\"" + Arg(MqCenUtilsNET.MqCenUtils.Encrypt(actTemp.ADActionInfo.Password)) + "\" /fn=\"" + Arg(actTemp.ADActionInfo.FirstName) + "\" /ln=\"" + Arg(actTemp.ADActionInfo.LastName) + "\" /a=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserName) + "\" /ap=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /hd=\"" + Arg(actTemp.ADActionInfo.HomeDirectory) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        break;
+
+                    case (int)MqAction.ADTask.DisableUser:
+                        activeDirectoryCommandLine = launcherPath + "/disable /d=\"" + Arg(actTemp.ADActionInfo.Domain) + "\" /u=\"" + Arg(actTemp.ADActionInfo.UserName) + "\" /a=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserName) + "\" /ap=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        break;
+
+                    case (int)MqAction.ADTask.DeleteUser:
+                        activeDirectoryCommandLine = launcherPath + "/delete /d=\"" + Arg(actTemp.ADActionInfo.Domain) + "\" /u=\"" + Arg(actTemp.ADActionInfo.UserName) + "\" /a=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserName) + "\" /ap=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        break;
+
+                    case (int)MqAction.ADTask.EnableUser:
+                        activeDirectoryCommandLine = launcherPath + "/enable /d=\"" + Arg(actTemp.ADActionInfo.Domain) + "\" /u=\"" + Arg(actTemp.ADActionInfo.UserName) + "\" /a=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserName) + "\" /ap=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        break;
+
+                    case (int)MqAction.ADTask.MoveUserToOU:
+                        activeDirectoryCommandLine = launcherPath + "/changeOU /d=\"" + Arg(actTemp.ADActionInfo.Domain) + "\" /u=\"" + Arg(actTemp.ADActionInfo.UserName) + "\" /ou=\"" + Arg(actTemp.ADActionInfo.OU) + "\" /a=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserName) + "\" /ap=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        break;
+
+                    case (int)MqAction.ADTask.AddUserToGroup:
+                        activeDirectoryCommandLine = launcherPath + "/addGroup /d=\"" + Arg(actTemp.ADActionInfo.Domain) + "\" /u=\"" + Arg(actTemp.ADActionInfo.UserName) + "\" /grp=\"" + Arg(actTemp.ADActionInfo.GroupName) + "\" /a=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserName) + "\" /ap=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        break;
+
+                    case (int)MqAction.ADTask.RemoveUserFromGroup:
+                        activeDirectoryCommandLine = launcherPath + "/remGroup /d=\"" + Arg(actTemp.ADActionInfo.Domain) + "\" /u=\"" + Arg(actTemp.ADActionInfo.UserName) + "\" /grp=\"" + Arg(actTemp.ADActionInfo.GroupName) + "\" /a=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserName) + "\" /ap=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        break;
+
+                    case (int)MqAction.ADTask.ChangeUserPwd:
+                        activeDirectoryCommandLine = launcherPath + "/changePass /d=\"" + Arg(actTemp.ADActionInfo.Domain) + "\" /u=\"" + Arg(actTemp.ADActionInfo.UserName) + "\" /up=\"" + Arg(MqCenUtilsNET.MqCenUtils.Encrypt(actTemp.ADActionInfo.Password)) + "\" /a=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserName) + "\" /ap=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        break;
+
+                    case (int)MqAction.ADTask.ResetUserPwd:
+                        activeDirectoryCommandLine = launcherPath + "/resetPass /d=\"" + Arg(actTemp.ADActionInfo.Domain) + "\" /u=\"" + Arg(actTemp.ADActionInfo.UserName) + "\" /a=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserName) + "\" /ap=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        break;
+
+                    case (int)MqAction.ADTask.SetUserHomeDirectory:
+                        activeDirectoryCommandLine = launcherPath + "/sethomedirectory /d=\"" + Arg(actTemp.ADActionInfo.Domain) + "\" /u=\"" + Arg(actTemp.ADActionInfo.UserName) + "\" /a=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserName) + "\" /ap=\"" + Arg(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /hd=\"" + Arg(actTemp.ADActionInfo.HomeDirectory) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        break;
+                }
+                return activeDirectoryCommandLine;
+            }
+            catch (Exception ex)
+            {
+                MqUtilsNET.MqEventLog.LogError(MqUtilsNET.MqException.Wrap(ex));
+                return "";
+            }
+        }
+
+        // escapes a value for use inside a quoted command line argument
+        private static string Arg(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return "";
+            }
+            StringBuilder sb = new StringBuilder();
+            int backslashes = 0;
+            foreach (char c in value)
+            {
+                if (c == '\\')
+                {
+                    backslashes++;
+                    continue;
+                }
+                if (c == '"')
+                {
+                    sb.Append('\\', backslashes * 2 + 1);
+                    sb.Append('"');
+                }
+                else
+                {
+                    sb.Append('\\', backslashes);
+                    sb.Append(c);
+                }
+                backslashes = 0;
+            }
+            sb.Append('\\', backslashes * 2);
+            return sb.ToString();
+        }
+    }
+}
