@@ -185,5 +185,46 @@ namespace MqHRITActionExec
             get { return _earliest_Start_Date; }
             set { _earliest_Start_Date = value; }
         }
+
+        public enum Status
+        {
+            Waiting = Constants.ACTION_STATUS_RUNNING,
+            Closed = Constants.ACTION_STATUS_FINISHED
+        }
+
+        public enum ADTask
+        {
+            NewUser = Constants.ACTION_TASK_CREATE_ACCOUNT,
+            DisableUser = Constants.ACTION_TASK_DISABLE_ACCOUNT,
+            DeleteUser = Constants.ACTION_TASK_DELETE_ACCOUNT,
+            MoveUserToOU = Constants.ACTION_TASK_ASSIGN_TO_OU,
+            AddUserToGroup = Constants.ACTION_TASK_ADD_TO_GROUP,
+            RemoveUserFromGroup = Constants.ACTION_TASK_REMOVE_FROM_GROUP,
+            ChangeUserPwd = Constants.ACTION_TASK_CHANGE_PWD,
+            EnableUser = Constants.ACTION_TASK_ENABLE_ACCOUNT,
+            ResetUserPwd = Constants.ACTION_TASK_RESET_PWD,
+            SetUserHomeDirectory = Constants.ACTION_TASK_SET_HOME_DIR
+        }
+
+        /// <summary>
+        /// Writes the execution fields of the action to its row of tblActionExec.
+        /// </summary>
+        public bool Save(MqDBTools404.CMqDataStore actionsDB)
+        {
+            MqDBTools404.cenDSConnectionReturnEnum reqType = MqDBTools404.cenDSConnectionReturnEnum.cenDSADODB;
+            ADODB.Recordset rs = new ADODB.Recordset();
+            rs.Open("SELECT * FROM [tblActionExec] WHERE [nID]=" + _exec_ID, actionsDB.GetConnection(ref reqType), ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockOptimistic, (int)ADODB.CommandTypeEnum.adCmdText);
+            if (rs.EOF)
+                return false;
+            rs.Fields["nStatus"].Value = _exec_Status;
+            rs.Fields["dStart"].Value = (_exec_Start == DateTime.MinValue) ? (object)DBNull.Value : _exec_Start;
+            rs.Fields["dEnd"].Value = (_exec_End == DateTime.MinValue) ? (object)DBNull.Value : _exec_End;
+            rs.Fields["nTicketID"].Value = _ticket_ID;
+            rs.Fields["tTicketState"].Value = _ticket_State;
+            rs.Fields["tTicketOwner"].Value = _ticket_Owner;
+            rs.Update(System.Reflection.Missing.Value, System.Reflection.Missing.Value);
+            rs.Close();
+            return true;
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using VNDBUtils;
 using ADODB;
 using MqWebAdapter;
+using IMqRecordsMgr = MqWebAdapter.IMqRecordsMgr;
 using MqCenX20;
 using MqUtilsNET;
 using MqCenUtilsNET;

@@ -4,7 +4,6 @@ using System.Timers;
 using System.Runtime.Remoting;
 
 using MqCenX20;
-using MqRulesNET;
 using MqUtilsNET;
 
 using Microsoft.Win32;

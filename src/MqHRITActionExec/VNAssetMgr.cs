@@ -432,7 +432,7 @@ namespace MqHRITActionExec
                     IMqGroupMgr objGroupMgr = (IMqGroupMgr)objMqGroupMgr;
                     objGroupMgr.Initialize(dsUsers.MQDataStore);
 
-                    object[] aMemberOf = objGroupMgr.GetGroups(false, iEmployeeID);
+                    object[] aMemberOf = (object[])objGroupMgr.GetGroups(false, iEmployeeID);
                     string[] aDefined = sGroups.Split(';');
 
                     foreach (string sGroup in aDefined)

@@ -3,6 +3,7 @@
 using System;
 using MqCenX20;
 using MqDBTools404;
+using MqGlobal;
 using MqUtilsNET;
 
 #endregion

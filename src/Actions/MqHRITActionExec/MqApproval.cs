@@ -117,7 +117,7 @@ namespace MqHRITActionExec
                         {
                             actTemp.ExecStatus = Constants.ACTION_STATUS_FINISHED;
                             actTemp.ExecEnd = DateTime.Now;
-                            bCheckHiringApprovalStatus = (actTemp.EventType == (Int32)actionEventType.hiring);
+                            bCheckHiringApprovalStatus = (actTemp.EventType == (Int32)actionEventType.hiringApproval);
                         }
                         bRetVal = actTemp.Save(actionsDB);
                         if (bCheckHiringApprovalStatus)
@@ -190,7 +190,7 @@ namespace MqHRITActionExec
             try
             {
                 string strRetVal = "";
-                String strSQL = "SELECT [nID] FROM [tblDts] WHERE [Employee_ID]=" + employeeID + " AND [nUsageType]=1 AND [Event_Type]=" + (Int32)actionEventType.hiring;                
+                String strSQL = "SELECT [nID] FROM [tblDts] WHERE [Employee_ID]=" + employeeID + " AND [nUsageType]=1 AND [Event_Type]=" + (Int32)actionEventType.hiringApproval;                
                 Object objChanged = null;                
                 cenDSConnectionReturnEnum conReturn = cenDSConnectionReturnEnum.dsCONNECTION_READONLY;
                 Recordset rs = actionsDat.GetConnection(ref conReturn).Execute(strSQL, out objChanged, 0);

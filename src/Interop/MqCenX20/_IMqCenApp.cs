@@ -12,5 +12,6 @@ namespace MqCenX20
         [return: MarshalAs(UnmanagedType.Interface)]
         CMqProject OpenProject([MarshalAs(UnmanagedType.Struct), In, Out] ref object Project, [In, Optional, Out] ref bool fServerFiles);
         CMqProject CurrentProject { [DispId(0x68030000)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+        MqDBTools404.CMqDataStoreCollection DataStores { get; }
     }
 }
