@@ -138,29 +138,17 @@ namespace ADODB
             get { return owner.Names.Length; }
         }
 
+        // at EOF a field still gives its name, with no value
         public Field this[object index]
         {
             get
             {
-                Field[] row = owner.CurrentRow();
-                string name = index as string;
-                if (name != null)
+                int i = index is string ? Array.FindIndex(owner.Names, n => string.Equals(n, (string)index, StringComparison.OrdinalIgnoreCase)) : Convert.ToInt32(index);
+                if (i < 0 || i >= owner.Names.Length)
                 {
-                    foreach (Field field in row)
-                    {
-                        if (string.Equals(field.Name, name, StringComparison.OrdinalIgnoreCase))
-                        {
-                            return field;
-                        }
-                    }
-                    throw new IndexOutOfRangeException("Item cannot be found in the collection: " + name);
+                    throw new IndexOutOfRangeException("Item cannot be found in the collection: " + index);
                 }
-                int i = Convert.ToInt32(index);
-                if (i < 0 || i >= row.Length)
-                {
-                    throw new IndexOutOfRangeException("Item cannot be found in the collection: " + i);
-                }
-                return row[i];
+                return owner.EOF ? new Field(owner.Names[i], DBNull.Value) : owner.CurrentRow()[i];
             }
         }
     }
