@@ -239,10 +239,6 @@ namespace ADODB
 
         public void Update(object Fields, object Values)
         {
-            if ((Fields != null && !(Fields is System.Reflection.Missing)) || (Values != null && !(Values is System.Reflection.Missing)))
-            {
-                throw new NotSupportedException("Recordset.Update takes no field list in this stand-in.");
-            }
             Field[] row = CurrentRow();
             List<string> sets = new List<string>();
             List<object> args = new List<object>();
@@ -349,22 +345,18 @@ namespace ADODB
             ns.AddNamespace("rs", "urn:schemas-microsoft-com:rowset");
             ns.AddNamespace("z", "#RowsetSchema");
             XmlNodeList types = doc.SelectNodes("//s:Schema//s:AttributeType", ns);
-            string[] keys = new string[types.Count];
             string[] names = new string[types.Count];
             for (int i = 0; i < types.Count; i++)
             {
-                XmlElement type = (XmlElement)types[i];
-                keys[i] = type.GetAttribute("name");
-                string shown = type.GetAttribute("name", "urn:schemas-microsoft-com:rowset");
-                names[i] = shown.Length > 0 ? shown : keys[i];
+                names[i] = ((XmlElement)types[i]).GetAttribute("name");
             }
             List<object[]> data = new List<object[]>();
             foreach (XmlNode node in doc.SelectNodes("//rs:data//z:row", ns))
             {
-                object[] values = new object[keys.Length];
-                for (int i = 0; i < keys.Length; i++)
+                object[] values = new object[names.Length];
+                for (int i = 0; i < names.Length; i++)
                 {
-                    XmlAttribute attr = ((XmlElement)node).GetAttributeNode(keys[i]);
+                    XmlAttribute attr = ((XmlElement)node).GetAttributeNode(names[i]);
                     values[i] = attr == null ? (object)DBNull.Value : attr.Value;
                 }
                 data.Add(values);
