@@ -203,7 +203,7 @@ namespace ADODB
             table = !from.Success ? null : from.Groups[1].Success ? from.Groups[1].Value : from.Groups[2].Value;
             string[] names;
             List<object[]> data;
-            Match select = Regex.Match(sql, @"^\s*SELECT\s+(?!DISTINCT\b)", RegexOptions.IgnoreCase);
+            Match select = Regex.Match(sql, @"^\s*SELECT\s+", RegexOptions.IgnoreCase);
             if (table != null && select.Success)
             {
                 try

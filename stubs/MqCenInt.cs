@@ -16,12 +16,11 @@ namespace MqCenInt
             _usersDS = (CMqDataStore)objUsersDS;
         }
 
-        // the names of the user's groups, or of all groups
+        // the names of the user's groups
         public object GetGroups(bool blnGetAllGroups, object User, ref object arrGroupIDs)
         {
-            string sql = "SELECT [tblGroups].[tName] FROM [tblGroups]";
-            if (!blnGetAllGroups)
-                sql += " INNER JOIN [tblUserGroups] ON [tblUserGroups].[nGroupID]=[tblGroups].[nID] WHERE [tblUserGroups].[nUserID]=" + Convert.ToInt32(User);
+            string sql = "SELECT [tblGroups].[tName] FROM [tblGroups] INNER JOIN [tblUserGroups] ON [tblUserGroups].[nGroupID]=[tblGroups].[nID]" +
+                         " WHERE [tblUserGroups].[nUserID]=" + Convert.ToInt32(User);
             object recordsAffected;
             cenDSConnectionReturnEnum reqType = cenDSConnectionReturnEnum.cenDSADODB;
             Recordset rs = _usersDS.GetConnection(ref reqType).Execute(sql, out recordsAffected, 1);
