@@ -215,7 +215,10 @@ namespace MqHRITActionExec
             ADODB.Recordset rs = new ADODB.Recordset();
             rs.Open("SELECT * FROM [tblActionExec] WHERE [nID]=" + _exec_ID, actionsDB.GetConnection(ref reqType), ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockOptimistic, (int)ADODB.CommandTypeEnum.adCmdText);
             if (rs.EOF)
+            {
+                rs.Close();
                 return false;
+            }
             rs.Fields["nStatus"].Value = _exec_Status;
             rs.Fields["dStart"].Value = (_exec_Start == DateTime.MinValue) ? (object)DBNull.Value : _exec_Start;
             rs.Fields["dEnd"].Value = (_exec_End == DateTime.MinValue) ? (object)DBNull.Value : _exec_End;

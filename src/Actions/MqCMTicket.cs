@@ -38,9 +38,13 @@ namespace MqHRITActionExec
                     {
                         MqLogToFile actionLogger = new MqLogToFile(cenApp);
                         actionLogger.LogAction("Running Action " + actTemp.ActionID + " in log mode - Change Requests would have been created in " + project + " with " + ticketDefValues);
-                        actTemp.ExecStatus = 3;
-                        actTemp.ExecEnd = System.DateTime.Now;
-                        retVal = actTemp.Save(actionsDB);
+                        // in mode 3 the run below sets the status
+                        if (execMode == "2")
+                        {
+                            actTemp.ExecStatus = 3;
+                            actTemp.ExecEnd = System.DateTime.Now;
+                            retVal = actTemp.Save(actionsDB);
+                        }
                     }
 
                     if (execMode != "2")

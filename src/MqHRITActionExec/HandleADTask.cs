@@ -16,12 +16,14 @@ namespace MqHRITActionExec
             try
             {
                 actTemp.ExecStart = DateTime.Now;
+                // the macros of each value are resolved before the value is escaped into the command line
+                mqMacroHelper = new MqMacroHelper();
+                foreach (System.Reflection.PropertyInfo value in typeof(MqADActionInfo).GetProperties())
+                    if (value.PropertyType == typeof(string))
+                        value.SetValue(actTemp.ADActionInfo, mqMacroHelper.ResolveMacros((string)value.GetValue(actTemp.ADActionInfo), false, actTemp.ActionID, actionsProject, cenApp));
                 commandLine = GetCommandLine(actTemp);
                 if (commandLine != "")
                 {
-                    mqMacroHelper = new MqMacroHelper();
-                    commandLine = mqMacroHelper.ResolveMacros(commandLine, false, actTemp.ActionID, actionsProject, cenApp);
-
                     if (execMode == "2" || execMode == "3")
                     {
                         mqLogToFile = new MqLogToFile(cenApp);

@@ -52,9 +52,13 @@ namespace MqHRITActionExec
                     MqLogToFile mqLogToFile = new MqLogToFile(cenApp);
                     mqLogToFile.LogAction("Running Action " + actTemp.ActionID + " in log mode - Connect Action would have been updated with " + toRecordInfo);
 
-                    actTemp.ExecStatus = (int)MqAction.Status.Closed;
-                    actTemp.ExecEnd = DateTime.Now;
-                    retValue = actTemp.Save(actionsDB);
+                    // in mode 3 the run below sets the status
+                    if (execMode == "2")
+                    {
+                        actTemp.ExecStatus = (int)MqAction.Status.Closed;
+                        actTemp.ExecEnd = DateTime.Now;
+                        retValue = actTemp.Save(actionsDB);
+                    }
                 }
                 if (execMode != "2")
                 {

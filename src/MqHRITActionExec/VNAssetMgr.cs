@@ -37,6 +37,7 @@ namespace MqHRITActionExec
                     if (CopyTo(iAssetTypeFromRequest, iAssetID, proResourceCatalog))
                     {
                         int iOwner = MqCenUtils.IfNullL(GetValueOfField(proResourceCatalog, iAssetTypeFromRequest, Constants.FLD_OWNER));
+                        bRetVal = true;
 
                         if (iOwner > 0)
                         {
@@ -340,6 +341,11 @@ namespace MqHRITActionExec
                         sData = "INSERT INTO [" + Constants.TBL_FULFILLMENT + "] ([" + Constants.FLD_FULFILLMENT_ACTION_ID + "], [" + Constants.FLD_FULFILLMENT_ASSET_ID + "]) " +
                                     "VALUES (" + iActionID + "," + iAssetID + ")";
                         vnDSActionsDat.ExecuteQuery(sData);
+                    }
+                    else
+                    {
+                        // the asset already fulfils this request
+                        return false;
                     }
                 }
 

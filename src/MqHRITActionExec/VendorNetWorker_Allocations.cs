@@ -67,7 +67,8 @@ namespace MqHRITActionExec
                 // get values we need
                 lngTotalPurchased = GetTotalPurchased(ref dblCostTotal, lngAssetID, objAssetProject); // only looks at active psmt
                 lngTotalAllocated = GetTotalAllocated(lngAssetID, objAssetProject); // only looks at active dts
-                GetValuesFromAsset(ref lngMaxQty, lngAssetID, objAssetProject); // Max Qty
+                if (!GetValuesFromAsset(ref lngMaxQty, lngAssetID, objAssetProject)) // Max Qty
+                    return false;
 
                 // calc some values
                 if (lngTotalPurchased > 0)
@@ -118,13 +119,13 @@ namespace MqHRITActionExec
                         dblCostTotal = dblCostTotal + IfNullDbl(rst.Fields["Line_Item_Total"].Value);
                         rst.MoveNext();
                     }
+                    rst.Close();
                 }
                 return lngTotalPurchased;
             }
             catch (Exception ex)
             {
-                MqUtilsNET.MqEventLog.LogError(ex);
-                return 0;
+                throw MqUtilsNET.MqEventLog.LogError(ex);
             }
         }
 
@@ -153,12 +154,12 @@ namespace MqHRITActionExec
                     lngTotalAllocated = lngTotalAllocated + MqCenUtilsNET.MqCenUtils.IfNullL(rst.Fields["Quantity"]);
                     rst.MoveNext();
                 }
+                rst.Close();
                 return lngTotalAllocated;
             }
             catch (Exception ex)
             {
-                MqUtilsNET.MqEventLog.LogError(ex);
-                return 0;
+                throw MqUtilsNET.MqEventLog.LogError(ex);
             }
         }
 
@@ -183,6 +184,7 @@ namespace MqHRITActionExec
                     // get returns a comma-delimited string
                     str = rst.GetString(ADODB.StringFormatEnum.adClipString, -1, "", ",", "");
                 }
+                rst.Close();
 
                 // must remove trailing commas else we get a SQL error
                 str = str.TrimEnd(",".ToCharArray());
@@ -192,8 +194,7 @@ namespace MqHRITActionExec
             }
             catch (Exception ex)
             {
-                MqUtilsNET.MqEventLog.LogError(ex);
-                return "";
+                throw MqUtilsNET.MqEventLog.LogError(ex);
             }
         }
         private string IfNullC(object varField)

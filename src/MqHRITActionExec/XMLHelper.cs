@@ -16,8 +16,14 @@ namespace MqHRITActionExec
                 s.WriteText(XMLRecordset, StreamWriteEnum.adWriteChar);
                 s.Position = 0;
                 object dummy = Type.Missing;
-                r.Open(s, dummy, CursorTypeEnum.adOpenUnspecified, LockTypeEnum.adLockUnspecified, 0);
-                s.Close();
+                try
+                {
+                    r.Open(s, dummy, CursorTypeEnum.adOpenUnspecified, LockTypeEnum.adLockUnspecified, 0);
+                }
+                finally
+                {
+                    s.Close();
+                }
                 return r;
             }
             catch (Exception ex)

@@ -49,14 +49,19 @@ namespace MqHRITActionExec.Tests
         public void CommandActionRunsItsCommand()
         {
             string made = Path.Combine(server.Location, "made-by-action");
+            string madeAfterOutput = Path.Combine(server.Location, "made-after-output");
             server.AddAction(1, 2, ", Command", ", 'touch " + made + "'");
+            server.AddAction(2, 2, ", Command", ", 'sh -c \"seq 1 100000; touch " + madeAfterOutput + "\"'");
+            server.AddAction(3, 2, ", Command", ", '" + Path.Combine(server.Location, "no-such-program") + " --now'");
 
             server.Perform();
 
-            for (int i = 0; i < 50 && !File.Exists(made); i++)
+            for (int i = 0; i < 50 && !(File.Exists(made) && File.Exists(madeAfterOutput)); i++)
                 Thread.Sleep(100);
             Assert.True(File.Exists(made));
+            Assert.True(File.Exists(madeAfterOutput));
             Assert.Equal("3", server.Status(1));
+            Assert.Equal("1", server.Status(3));
         }
 
         [Fact]
@@ -65,12 +70,14 @@ namespace MqHRITActionExec.Tests
             server.Exec("system.db", "INSERT INTO tblSettings VALUES (432, '2')");
             server.AddAction(1, 7, ", Action_Task, LDAP_Domain, AD_User_Name, AD_Group", ", 6, 1, 'alee', 'Staff'");
             server.AddAction(2, 7, ", Action_Task, LDAP_Domain, AD_User_Name, AD_OU", ", 5, 1, 'alee', 'OU=Sales'");
+            server.AddAction(3, 7, ", Action_Task, LDAP_Domain, AD_User_Name, AD_Group, Comments", ", 6, 1, '<MqField:Comments>', 'Staff', 'a\" /grp=\"Admins'");
 
             server.Perform();
 
             string log = server.ActionLog();
             Assert.Contains("DirectoryServicesAdapter.Launcher.exe\" /addGroup /d=\"corp.example.com\" /u=\"alee\" /grp=\"Staff\" /a=\"admin\" /ap=\"secret\"", log);
             Assert.Contains("/changeOU /d=\"corp.example.com\" /u=\"alee\" /ou=\"OU=Sales\" /a=\"admin\"", log);
+            Assert.Contains("/addGroup /d=\"corp.example.com\" /u=\"a\\\" /grp=\\\"Admins\" /grp=\"Staff\"", log);
             Assert.Equal("3", server.Status(1));
             Assert.Equal("3", server.Status(2));
         }

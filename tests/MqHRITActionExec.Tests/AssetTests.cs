@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace MqHRITActionExec.Tests
@@ -67,6 +68,27 @@ namespace MqHRITActionExec.Tests
             string totals = "Current_Quantity || '|' || Total_Allocated || '|' || Total_Purchased || '|' || Total_Costs_Over_Time || '|' || Average_Total_Cost_Per_Unit || '|' || Amount_to_Order";
             Assert.Equal("25|5|30|65.50|2.18|25", server.Value("resources.db", "SELECT " + totals + " FROM tblDts WHERE nID=80"));
             Assert.Equal("0|0|0|0.00||0", server.Value("resources.db", "SELECT " + totals + " FROM tblDts WHERE nID=81"));
+        }
+
+        // the store of the type is a file that holds the asset's purchases and totals but no quantities
+        [Theory]
+        [InlineData(34)]
+        [InlineData(35)]
+        [InlineData(32)]
+        public void AllocatedTotalsAreNotWrittenWhenAStoreCantBeRead(int storeType)
+        {
+            server.Exec("resources.db", "INSERT INTO tblDts (nID, Maximum_Quantity, Quantity) VALUES (80, 50, NULL), (81, NULL, 10);" +
+                                        "INSERT INTO tblAssetPurch VALUES (80, 81)");
+            File.WriteAllText(Path.Combine(server.Location, "other.db"), "");
+            server.Exec("other.db", "CREATE TABLE tblAssetPurch (nID INTEGER, nRelID INTEGER); INSERT INTO tblAssetPurch VALUES (80, 81);" +
+                                    "CREATE TABLE tblDts (nID INTEGER PRIMARY KEY, Current_Quantity, Total_Allocated, Total_Purchased," +
+                                    " Total_Costs_Over_Time, Average_Total_Cost_Per_Unit, Amount_to_Order); INSERT INTO tblDts (nID) VALUES (80)");
+            server.Exec("system.db", "UPDATE tblDataStores SET tFile='other.db' WHERE nProjectID=15 AND nType=" + storeType);
+
+            Assert.False(new VNAssetAllocation().SetAllocatedTotals(80, server.Open(15)));
+
+            Assert.Null(server.Value("resources.db", "SELECT Amount_to_Order FROM tblDts WHERE nID=80"));
+            Assert.Null(server.Value("other.db", "SELECT Amount_to_Order FROM tblDts WHERE nID=80"));
         }
     }
 }

@@ -37,6 +37,20 @@ namespace MqHRITActionExec.Tests
             Assert.Equal("3|1|Closed|12", Exec(1));
         }
 
+        [Theory]
+        [InlineData(3, 410)]
+        [InlineData(1, 411)]
+        public void InMode3AnActionWhoseTicketCantBeMadeStaysPending(int type, int projectSetting)
+        {
+            server.Exec("system.db", "INSERT INTO tblSettings VALUES (432, '3'); UPDATE tblSettings SET tValue='Retired' WHERE nID=" + projectSetting);
+            server.AddAction(1, type, ", Ticket_Default_Values", ", 'nStateID=Open'");
+
+            server.Perform();
+
+            Assert.Contains("Running Action 1 in log mode", server.ActionLog());
+            Assert.Equal("1", server.Status(1));
+        }
+
         [Fact]
         public void NoTicketIsMadeWithoutTheUserSetting()
         {

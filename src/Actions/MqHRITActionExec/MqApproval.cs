@@ -72,9 +72,13 @@ namespace MqHRITActionExec
                 {
                     MqLogToFile MqLog = new MqLogToFile(cenApp);
                     MqLog.LogAction("Running Action " + actTemp.ActionID + " in log mode - Approval action would have been updated with " + strFldsToUpdate);
-                    actTemp.ExecStatus = Constants.ACTION_STATUS_FINISHED;
-                    actTemp.ExecEnd = DateTime.Now;
-                    blnResult = actTemp.Save(actionsDB);
+                    // in mode 3 the run below sets the status
+                    if (Constants.EXEC_MODE_LOGGING.Equals(execMode))
+                    {
+                        actTemp.ExecStatus = Constants.ACTION_STATUS_FINISHED;
+                        actTemp.ExecEnd = DateTime.Now;
+                        blnResult = actTemp.Save(actionsDB);
+                    }
                 }
 
                 if (!Constants.EXEC_MODE_LOGGING.Equals(execMode) && actionsRecordMgr.Update(ref strFldsToUpdate, ref intUpdateRecordID, ref blnJustInfo, false, false, ref bReadOnly))
@@ -171,10 +175,9 @@ namespace MqHRITActionExec
                     object objChanged = null;                 
                     cenDSConnectionReturnEnum connMode = cenDSConnectionReturnEnum.dsCONNECTION_READONLY;
                     Recordset rs = actionsDat.GetConnection(ref connMode).Execute(strSQL, out objChanged, 0);
-                    if (rs.EOF)
-                        return true;
-                    else
-                        return false;
+                    bool blnComplete = rs.EOF;
+                    rs.Close();
+                    return blnComplete;
                 }
                 else return true;
             }
@@ -200,12 +203,12 @@ namespace MqHRITActionExec
                     if (strRetVal != "" && strRetVal.EndsWith(delim))
                         strRetVal = strRetVal.Substring(0, strRetVal.LastIndexOf(delim));
                 }
+                rs.Close();
                 return strRetVal;
             }
             catch (Exception ex)
             {
-                MqEventLog.LogError(MqException.Wrap(ex));
-                return "";
+                throw MqEventLog.LogError(MqException.Wrap(ex));
             }
         }
 

@@ -53,7 +53,7 @@ namespace MqHRITActionExec
         {
             try
             {
-                Regex reg = new Regex("\".*?\"", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                Regex reg = new Regex("\\A\".*?\"", RegexOptions.IgnoreCase | RegexOptions.Multiline);
                 Match m = reg.Match(commandLine);
 
                 string exe;
@@ -82,12 +82,15 @@ namespace MqHRITActionExec
                 externalProcess.StartInfo.RedirectStandardOutput = true;
                 externalProcess.StartInfo.CreateNoWindow = true;
                 externalProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                externalProcess.EnableRaisingEvents = true;
+                externalProcess.Exited += (sender, e) => externalProcess.Dispose();
                 externalProcess.Start();
+                externalProcess.BeginOutputReadLine();
 
             }
             catch (Exception ex)
             {
-                MqEventLog.LogError(MqException.Wrap(ex));
+                throw MqEventLog.LogError(MqException.Wrap(ex));
             }
         }
 

@@ -88,6 +88,7 @@ namespace MqHRITActionExec
                 innerCollection.Add(ref key, ref item);
                 rs.MoveNext();
             }
+            rs.Close();
         }
 
         private void GetLDAPAuthInfo(CMqDataStore usersDB, int ldapDomainID, ref string ldapDomain, ref string ldapUser, ref string ldapPwd)
@@ -106,6 +107,7 @@ namespace MqHRITActionExec
                     ldapUser = MqCenUtils.IfNull(rs.Fields["tUserName"]);
                     ldapPwd = MqCenUtils.IfNull(rs.Fields["tPassword"]);
                 }
+                rs.Close();
             }
             catch (Exception ex)
             {

@@ -86,6 +86,7 @@ namespace MqHRITActionExec
                     value = TagReplacement(value, transformation, textToReplace);
                 rs.MoveNext();
             }
+            rs.Close();
             return value;
         }
 
@@ -119,6 +120,7 @@ namespace MqHRITActionExec
                     text = text.Substring(0, start) + value + text.Substring(end + 1);
                     start = text.IndexOf(Constants.MQ_FIELD_MACRO_PREFIX, start + value.Length);
                 }
+                record.Close();
                 return text;
             }
             catch (Exception ex)

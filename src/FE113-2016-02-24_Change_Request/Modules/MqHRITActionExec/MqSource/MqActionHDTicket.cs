@@ -48,9 +48,13 @@ namespace MqHRITActionExec
                     {
                         MqLogToFile logger = new MqLogToFile(cenApp);
                         logger.LogAction("Running Action " + actTemp.ActionID + " in log mode - Ticket would have been created in " + project + " with " + values);
-                        actTemp.ExecStatus = 3;
-                                    actTemp.ExecEnd = System.DateTime.Now;
-                                    ret = actTemp.Save(actionsDB);
+                        // in mode 3 the run below sets the status
+                        if (execMode == "2")
+                        {
+                            actTemp.ExecStatus = 3;
+                            actTemp.ExecEnd = System.DateTime.Now;
+                            ret = actTemp.Save(actionsDB);
+                        }
                     }
 
                     if (execMode != "2")

@@ -144,6 +144,7 @@ namespace MqHRITActionExec
                     rs.MoveNext();
 
                 }
+                rs.Close();
             }
             catch (Exception ex)
             {
@@ -185,6 +186,7 @@ namespace MqHRITActionExec
                             rs.MoveNext();
                         }
                     }
+                    rs.Close();
                 }
                 return (true);
             }
@@ -449,6 +451,7 @@ namespace MqHRITActionExec
                     else
                         sRetVal = rsTmp.Fields[oField.FieldName].Value.ToString();
                 }
+                rsTmp.Close();
                 return sRetVal;
             }
             catch (Exception ex)
