@@ -18,9 +18,9 @@ namespace MqHRITActionExec
                 actTemp.ExecStart = DateTime.Now;
                 // the macros of each value are resolved before the value is escaped into the command line
                 mqMacroHelper = new MqMacroHelper();
-                foreach (System.Reflection.PropertyInfo value in typeof(MqADActionInfo).GetProperties())
-                    if (value.PropertyType == typeof(string))
-                        value.SetValue(actTemp.ADActionInfo, mqMacroHelper.ResolveMacros((string)value.GetValue(actTemp.ADActionInfo), false, actTemp.ActionID, actionsProject, cenApp));
+                foreach (System.Reflection.PropertyInfo field in typeof(MqADActionInfo).GetProperties())
+                    if (field.PropertyType == typeof(string))
+                        field.SetValue(actTemp.ADActionInfo, mqMacroHelper.ResolveMacros((string)field.GetValue(actTemp.ADActionInfo), false, actTemp.ActionID, actionsProject, cenApp));
                 commandLine = GetCommandLine(actTemp);
                 if (commandLine != "")
                 {
