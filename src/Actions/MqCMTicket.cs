@@ -34,20 +34,20 @@ namespace MqHRITActionExec
                     ticketDefValues = macroHelper.ResolveMacros(ticketDefValues, false, actTemp.ActionID, actionsProject, cenApp);
 
                     //if in logging or testing mode then log the action to the action log
-                    if (execMode == "2" || execMode == "3"  )
+                    if (execMode == Constants.EXEC_MODE_LOGGING || execMode == Constants.EXEC_MODE_NORMAL_AND_LOGGING)
                     {
                         MqLogToFile actionLogger = new MqLogToFile(cenApp);
                         actionLogger.LogAction("Running Action " + actTemp.ActionID + " in log mode - Change Requests would have been created in " + project + " with " + ticketDefValues);
                         // in mode 3 the run below sets the status
-                        if (execMode == "2")
+                        if (execMode == Constants.EXEC_MODE_LOGGING)
                         {
-                            actTemp.ExecStatus = 3;
+                            actTemp.ExecStatus = Constants.ACTION_STATUS_FINISHED;
                             actTemp.ExecEnd = System.DateTime.Now;
                             retVal = actTemp.Save(actionsDB);
                         }
                     }
 
-                    if (execMode != "2")
+                    if (execMode != Constants.EXEC_MODE_LOGGING)
                     {
                         // create a new record in the Change Management tickets table using the Change Management default values
                         ticketID = ticketsMgr.Add(ticketDefValues, project, userName, password);
@@ -58,7 +58,7 @@ namespace MqHRITActionExec
                             // log in event log
                             MqEventLog.LogInformation("New Change Management ticket created with ID #" + ticketID);
 
-                            actTemp.ExecStatus = 2;
+                            actTemp.ExecStatus = Constants.ACTION_STATUS_RUNNING;
                             actTemp.TicketID = ticketID;
                             retVal = actTemp.Save(actionsDB);
                         }
@@ -124,7 +124,7 @@ namespace MqHRITActionExec
                             // if the Change Management state is closed, mark the action as complete
                             if (actTemp.TicketState == Constants.CM_CLOSED_STATE_VALUE)
                             {
-                                actTemp.ExecStatus = 3;
+                                actTemp.ExecStatus = Constants.ACTION_STATUS_FINISHED;
                                 actTemp.ExecEnd = System.DateTime.Now;
                             }
 

@@ -42,21 +42,21 @@ namespace MqHRITActionExec
 
 
                     //if we're in 'Log Mode' then just log our actions
-                    if (execMode == "2" || execMode == "3")
+                    if (execMode == Constants.EXEC_MODE_LOGGING || execMode == Constants.EXEC_MODE_NORMAL_AND_LOGGING)
                     {
                         MqLogToFile actionLogger = new MqLogToFile(cenApp);
                         actionLogger.LogAction("Running Action " + actTemp.ActionID + " in log mode - Email would have been sent to " + actTemp.EmailTo + " from " + actTemp.EmailFrom + " with subject: " + actTemp.EmailSubject + "; and body: " + actTemp.EmailBody);
                     }
 
                     //if we're in executing mod, then execute the action
-                    if (execMode != "2")
+                    if (execMode != Constants.EXEC_MODE_LOGGING)
                     {
                         // write a record into the email queue table
                         AddMailQueueRow(queueID, actTemp.EmailFrom, actTemp.EmailTo, actTemp.EmailCc, actTemp.EmailSubject, actTemp.EmailBody, "" /* attachments */, actTemp.EmailBodyIsHTML, "" /* replyTo */, 0 /* messageID */, false /* requireReceipt */, actionsDB);
                     }
 
                     // mark the action as complete
-                    actTemp.ExecStatus = 3;
+                    actTemp.ExecStatus = Constants.ACTION_STATUS_FINISHED;
                     actTemp.ExecEnd = System.DateTime.Now;
                     retVal = actTemp.Save(actionsDB);
                     
@@ -86,7 +86,7 @@ namespace MqHRITActionExec
 
             Recordset oRecordset = new Recordset();
             cenDSConnectionReturnEnum lStat = cenDSConnectionReturnEnum.dbotNewConnection;
-            oRecordset.Open("SELECT * FROM " + MqCenUtils.BracketString(Constants.TBL_MAIL_QUEUE) + " WHERE 0=1", actionsDat.GetConnection(ref lStat), CursorTypeEnum.adOpenKeyset, LockTypeEnum.adLockOptimistic, 1);
+            oRecordset.Open("SELECT * FROM " + MqCenUtils.BracketString(Constants.TBL_MAIL_QUEUE) + " WHERE 0=1", actionsDat.GetConnection(ref lStat), CursorTypeEnum.adOpenKeyset, LockTypeEnum.adLockOptimistic, (int)CommandTypeEnum.adCmdText);
             object[] fieldArray = new object[11];
             object[] valueArray = new object[11];
             fieldArray[0] = Constants.FLD_ID;

@@ -24,12 +24,12 @@ namespace MqHRITActionExec
                 commandLine = GetCommandLine(actTemp);
                 if (commandLine != "")
                 {
-                    if (execMode == "2" || execMode == "3")
+                    if (execMode == Constants.EXEC_MODE_LOGGING || execMode == Constants.EXEC_MODE_NORMAL_AND_LOGGING)
                     {
                         mqLogToFile = new MqLogToFile(cenApp);
                         mqLogToFile.LogAction("Running Action " + actTemp.ActionID + " in log mode - Active Directory action would have been run with "+commandLine);
                     }
-                    if (execMode != "2")
+                    if (execMode != Constants.EXEC_MODE_LOGGING)
                     {
                         mqComand = new MqCommand();
                         mqComand.RunCommand(commandLine);

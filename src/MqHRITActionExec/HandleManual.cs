@@ -45,7 +45,7 @@ namespace MqHRITActionExec
                     }
                 }
                 updateFlag = false;
-                if (execMode == "2" || execMode == "3")
+                if (execMode == Constants.EXEC_MODE_LOGGING || execMode == Constants.EXEC_MODE_NORMAL_AND_LOGGING)
                 {
                     MqUtilsNET.MqEventLog.LogInformation("Calling log to file" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\ActionExecLogs\\");
 
@@ -53,14 +53,14 @@ namespace MqHRITActionExec
                     mqLogToFile.LogAction("Running Action " + actTemp.ActionID + " in log mode - Connect Action would have been updated with " + toRecordInfo);
 
                     // in mode 3 the run below sets the status
-                    if (execMode == "2")
+                    if (execMode == Constants.EXEC_MODE_LOGGING)
                     {
                         actTemp.ExecStatus = (int)MqAction.Status.Closed;
                         actTemp.ExecEnd = DateTime.Now;
                         retValue = actTemp.Save(actionsDB);
                     }
                 }
-                if (execMode != "2")
+                if (execMode != Constants.EXEC_MODE_LOGGING)
                 {
                     // Change the Connection action to In Progress
                     if (recordsMgr.Update(ref toRecordInfo, ref setRecordID, ref supressEvents, false, false, ref updateFlag))

@@ -44,20 +44,20 @@ namespace MqHRITActionExec
                     MqMacroHelper macroHelper = new MqMacroHelper();
                     values = macroHelper.ResolveMacros(values, false, actTemp.ActionID, actionsProject, cenApp);
 
-                    if (execMode == "2" || execMode == "3")
+                    if (execMode == Constants.EXEC_MODE_LOGGING || execMode == Constants.EXEC_MODE_NORMAL_AND_LOGGING)
                     {
                         MqLogToFile logger = new MqLogToFile(cenApp);
                         logger.LogAction("Running Action " + actTemp.ActionID + " in log mode - Ticket would have been created in " + project + " with " + values);
                         // in mode 3 the run below sets the status
-                        if (execMode == "2")
+                        if (execMode == Constants.EXEC_MODE_LOGGING)
                         {
-                            actTemp.ExecStatus = 3;
+                            actTemp.ExecStatus = Constants.ACTION_STATUS_FINISHED;
                             actTemp.ExecEnd = System.DateTime.Now;
                             ret = actTemp.Save(actionsDB);
                         }
                     }
 
-                    if (execMode != "2")
+                    if (execMode != Constants.EXEC_MODE_LOGGING)
                     {
                         // Add the ticket
                         ticketID = helpDesk.Add(values, project, userName, password);
@@ -65,7 +65,7 @@ namespace MqHRITActionExec
                         if (ticketID > 0)
                         {
                             MqUtilsNET.MqEventLog.LogInformation("New HelpDesk ticket created with ID #" + ticketID);
-                            actTemp.ExecStatus = 2;
+                            actTemp.ExecStatus = Constants.ACTION_STATUS_RUNNING;
                             actTemp.TicketID = ticketID;
                             ret = actTemp.Save(actionsDB);
                         }
@@ -134,7 +134,7 @@ namespace MqHRITActionExec
                         {
                             if (actTemp.TicketState == Constants.HD_CLOSED_STATE_VALUE)
                             {
-                                actTemp.ExecStatus = 3;
+                                actTemp.ExecStatus = Constants.ACTION_STATUS_FINISHED;
                                 actTemp.ExecEnd = System.DateTime.Now;
                             }
                             ret = actTemp.Save(actionsDB);

@@ -65,12 +65,12 @@ namespace MqHRITActionExec
                         AddActionsToExecTable(actionsDat, actionIDs, usersDatastore);
 
                         if (type == actionEventType.deprovisioning)
-                            SetResourceStatus(resourceID, 9, cenApp);
+                            SetResourceStatus(resourceID, Constants.RES_STATUS_DEPROVISIONING, cenApp);
                     }
                     else
                     {
                         if (type == actionEventType.deprovisioning)
-                            SetResourceStatus(resourceID, 5, cenApp);
+                            SetResourceStatus(resourceID, Constants.RES_STATUS_DEPROVISIONED, cenApp);
                     }
                 }
             }
@@ -171,7 +171,7 @@ namespace MqHRITActionExec
                 if (date != "")
                 {
 
-                    string sql = "SELECT [nID], [Employment_Status] FROM [" + table + "] WHERE ([End_Date] < " + date + " OR ([End_Date] = " + date + " AND [End_Time] < " + time + ")) AND ([Employment_Status] <> " + 3 + " OR [Employment_Status] IS NULL)";
+                    string sql = "SELECT [nID], [Employment_Status] FROM [" + table + "] WHERE ([End_Date] < " + date + " OR ([End_Date] = " + date + " AND [End_Time] < " + time + ")) AND ([Employment_Status] <> " + Constants.EMP_STATUS_TERMINATED + " OR [Employment_Status] IS NULL)";
                     MqUtilsNET.MqEventLog.LogInformation("sql=" + sql, MqEventLog.EventLogLevel.dbgGeneral);
 
                     cenDSConnectionReturnEnum reqType = cenDSConnectionReturnEnum.cenDSADODB;
@@ -181,7 +181,7 @@ namespace MqHRITActionExec
                     {
                         while (!rs.EOF)
                         {
-                            rs.Fields["Employment_Status"].Value = 3;
+                            rs.Fields["Employment_Status"].Value = Constants.EMP_STATUS_TERMINATED;
                             rs.Update(System.Reflection.Missing.Value, System.Reflection.Missing.Value);
                             rs.MoveNext();
                         }
@@ -204,7 +204,7 @@ namespace MqHRITActionExec
             {
 
                 string table = GetJobTable(cenApp);
-                string sql = "SELECT [nID], [Job_Position], [Job_Title], [Department], [Unit], [End_Date], [End_Time] FROM [" + table + "] WHERE [Employment_Status]=" + 3;
+                string sql = "SELECT [nID], [Job_Position], [Job_Title], [Department], [Unit], [End_Date], [End_Time] FROM [" + table + "] WHERE [Employment_Status]=" + Constants.EMP_STATUS_TERMINATED;
                 object recAffected = null;
                 cenDSConnectionReturnEnum reqType = cenDSConnectionReturnEnum.cenDSADODB;
                 Recordset rs;
@@ -230,14 +230,14 @@ namespace MqHRITActionExec
                 for (int i = keys.GetLowerBound(0); i <= keys.GetUpperBound(0); i++)
                 {
                     MqAction actTemp = actions.Item(keys.GetValue(i).ToString());
-                    if (actTemp.ExecStatus == 2)
+                    if (actTemp.ExecStatus == Constants.ACTION_STATUS_RUNNING)
                     {
                         switch (actTemp.ActionType)
                         {
-                            case 7:
+                            case Constants.ACTION_TYPE_ACTIVE_DIRECTORY:
                                 // Active Directory actions - nothing to do
                                 break;
-                            case 3:
+                            case Constants.ACTION_TYPE_HD_TICKET:
                                 // HelpDesk action
                                 if (actTemp.TicketID > 0)
                                 {
@@ -245,7 +245,7 @@ namespace MqHRITActionExec
                                     helpDesk.HandleUpdateHelpDeskTicket(actTemp, actionsDB, userName, password, sessionInfo, hdProject);
                                 }
                                 break;
-                            case 1:
+                            case Constants.ACTION_TYPE_CM_TICKET:
                                 // Change Management action
                                 if (actTemp.TicketID > 0)
                                 {
@@ -253,12 +253,12 @@ namespace MqHRITActionExec
                                     changeRequest.HandleUpdateChangeMgmtTicket(actTemp, actionsDB, userName, password, sessionInfo, cmProject);
                                 }
                                 break;
-                            case 4:
+                            case Constants.ACTION_TYPE_CONNECT:
                                 // Manual action
                                 MqManual manual = new MqManual();
                                 manual.HandleActionUpdated(actTemp, actionsDB, ref project);
                                 break;
-                            case 6:
+                            case Constants.ACTION_TYPE_APPROVAL:
                                 // Approval action
                                 MqApproval approval = new MqApproval();
                                 approval.HandleApprovalUpdated(actTemp, actionsDB, ref project, cenApp);
@@ -286,27 +286,27 @@ namespace MqHRITActionExec
                 ADODB.Connection conn = usersDatastore.GetConnection(ref reqType);
                 string execMode = cmqSetting.GetSettingValue(ref conn, ref setting);
                 if (execMode == "")
-                    execMode = "1".ToString();
+                    execMode = Constants.EXEC_MODE_NORMAL;
 
                 for (int i = keys.GetLowerBound(0); i <= keys.GetUpperBound(0); i++)
                 {
                     MqAction actTemp = actions.Item(keys.GetValue(i).ToString());
                     if (actTemp != null)
                     {
-                        if (actTemp.PrevAction == 0)
+                        if (actTemp.PrevAction == Constants.PREV_ACTION_NONE)
                         {
-                            if ((actTemp.ExecStatus == 1) && (actTemp.EarliestStartDate <= DateTime.Now))
+                            if ((actTemp.ExecStatus == Constants.ACTION_STATUS_PENDING) && (actTemp.EarliestStartDate <= DateTime.Now))
                             {
                                 StartAction(cenApp, actTemp, actionsDB, project, userName, password, sessionInfo, hdProject, cmProject, execMode);
                             }
                         }
                         else
                         {
-                            if (actTemp.ExecStatus == 1)
+                            if (actTemp.ExecStatus == Constants.ACTION_STATUS_PENDING)
                             {
                                 if (actions.Exists(actTemp.PrevAction.ToString()))
                                 {
-                                    if (((MqAction)actions.Item(actTemp.PrevAction.ToString())).ExecStatus == 3 && actTemp.EarliestStartDate <= DateTime.Now)
+                                    if (((MqAction)actions.Item(actTemp.PrevAction.ToString())).ExecStatus == Constants.ACTION_STATUS_FINISHED && actTemp.EarliestStartDate <= DateTime.Now)
                                     {
                                         StartAction(cenApp, actTemp, actionsDB, project, userName, password, sessionInfo, hdProject, cmProject, execMode);
                                     }
@@ -335,7 +335,7 @@ namespace MqHRITActionExec
 
                 switch (actTemp.ActionType)
                 {
-                    case 3:
+                    case Constants.ACTION_TYPE_HD_TICKET:
                         // HelpDesk action
                         if (actTemp.TicketID <= 0)
                         {
@@ -343,7 +343,7 @@ namespace MqHRITActionExec
                             ret = helpDesk.HandleCreateHelpDeskTicket(cenApp, actTemp, actionsDB, project, userName, password, sessionInfo, hdProject, execMode);
                         }
                         break;
-                    case 1:
+                    case Constants.ACTION_TYPE_CM_TICKET:
                         // Change Management action
                         if (actTemp.TicketID <= 0)
                         {
@@ -351,25 +351,25 @@ namespace MqHRITActionExec
                             ret = changeRequest.HandleCreateChangeMgmtTicket(cenApp, actTemp, actionsDB, project, userName, password, sessionInfo, cmProject, execMode);
                         }
                         break;
-                    case 2:
+                    case Constants.ACTION_TYPE_COMMAND:
                         // Command line action
                         MqCommand command = new MqCommand();
                         ret = command.HandleRunCommand(cenApp, project, actTemp, actionsDB, execMode);
                         break;
-                    case 5:
+                    case Constants.ACTION_TYPE_SEND_EMAIL:
                         // Notification action (Email)
                         MqEmail email = new MqEmail();
                         ret = email.HandleSendEmail(cenApp, project, actTemp, actionsDB, execMode);
                         break;
-                    case 4:
+                    case Constants.ACTION_TYPE_CONNECT:
                         MqManual manual = new MqManual();
                         ret = manual.HandleStartManualAction(cenApp, actTemp, actionsDB, project, execMode);
                         break;
-                    case 6:
+                    case Constants.ACTION_TYPE_APPROVAL:
                         MqApproval approval = new MqApproval();
                         ret = approval.HandleStartApprovalAction(cenApp, actTemp, actionsDB, project, execMode);
                         break;
-                    case 7:
+                    case Constants.ACTION_TYPE_ACTIVE_DIRECTORY:
                         MqActiveDirectory ad = new MqActiveDirectory();
                         ret = ad.HandleADTask(cenApp, project, actTemp, actionsDB, execMode);
                         break;
@@ -392,19 +392,19 @@ namespace MqHRITActionExec
                 ADODB.Connection conn = licDB.GetConnection(ref reqType);
                 cenSetting setting;
 
-                setting = (cenSetting)412;
+                setting = Constants.SETTING_EXT_VIT_PATH;
                 string sessionInfoPath = cmqSetting.GetSettingValue(ref conn, ref setting);
                 if (sessionInfoPath != "")
                     sessionInfoPath = Path.Combine(sessionInfoPath, "censession.xml");
 
                 sessionInfo = sessionInfoPath;
-                setting = (cenSetting)410;
+                setting = Constants.SETTING_EXT_HD_PROJECT_NAME;
                 hdProject = cmqSetting.GetSettingValue(ref conn, ref setting);
-                setting = (cenSetting)411;
+                setting = Constants.SETTING_EXT_CM_PROJECT_NAME;
                 cmProject = cmqSetting.GetSettingValue(ref conn, ref setting);
-                setting = (cenSetting)413;
+                setting = Constants.SETTING_EXT_VIT_USER;
                 userName = cmqSetting.GetSettingValue(ref conn, ref setting);
-                setting = (cenSetting)414;
+                setting = Constants.SETTING_EXT_VIT_PWD;
                 password = cmqSetting.GetSettingValue(ref conn, ref setting);
             }
             catch (Exception ex)

@@ -111,7 +111,7 @@ namespace MqHRITActionExec
                     retConn = MqDBTools404.cenDSConnectionReturnEnum.c_dsConn_Connected;
                     rst = new ADODB.Recordset();
                     rst.Open(strSQL, MqCenUtilsNET.MqCenUtils.GetDataStore(objAssetProject.GetAllDataStores(), MqDBTools404.cenDataStoreType.c_dstMqRecord).GetConnection(ref retConn),
-                        ADODB.CursorTypeEnum.adOpenStatic, ADODB.LockTypeEnum.adLockOptimistic, 1);
+                        ADODB.CursorTypeEnum.adOpenStatic, ADODB.LockTypeEnum.adLockOptimistic, (int)ADODB.CommandTypeEnum.adCmdText);
 
                     while (!rst.EOF)
                     {
@@ -140,14 +140,14 @@ namespace MqHRITActionExec
             {
                 int lngTotalAllocated = 0;
 
-                strSQL = "SELECT [Quantity] FROM [tblDts] WHERE ([Related_Bulk_Asset]=" + lngAssetID + " AND [Asset_Sub_Status]<>2)";
+                strSQL = "SELECT [Quantity] FROM [tblDts] WHERE ([Related_Bulk_Asset]=" + lngAssetID + " AND [Asset_Sub_Status]<>" + Constants.RES_ASSIGNMENT_STATUS_STORAGE + ")";
                 if (strAdditionalWhere != "")
                     strSQL = strSQL + " AND (" + strAdditionalWhere + ")";
 
                 retConn = MqDBTools404.cenDSConnectionReturnEnum.c_dsConn_Connected;
                 rst = new ADODB.Recordset();
                 rst.Open(strSQL, MqCenUtilsNET.MqCenUtils.GetDataStore(objAssetProject.GetAllDataStores(), MqDBTools404.cenDataStoreType.c_dstMqActivity).GetConnection(ref retConn),
-                    ADODB.CursorTypeEnum.adOpenStatic, ADODB.LockTypeEnum.adLockOptimistic, 1);
+                    ADODB.CursorTypeEnum.adOpenStatic, ADODB.LockTypeEnum.adLockOptimistic, (int)ADODB.CommandTypeEnum.adCmdText);
 
                 while (!rst.EOF)
                 {

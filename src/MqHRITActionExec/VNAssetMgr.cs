@@ -234,12 +234,12 @@ namespace MqHRITActionExec
                 {
                     if (iRequestType == assetRequestType.role)
                     {
-                        if (iApprovalNeeded == 1 || iApprovalNeeded == 3)
+                        if (iApprovalNeeded == Constants.APPROVAL_NEEDED_FOR_ROLES || iApprovalNeeded == Constants.APPROVAL_NEEDED_FOR_ROLES_AND_REQS)
                             iStatus = iDefaultApprovalStatus;
                     }
                     else if (iRequestType == assetRequestType.request)
                     {
-                        if (iApprovalNeeded == 2 || iApprovalNeeded == 3)
+                        if (iApprovalNeeded == Constants.APPROVAL_NEEDED_FOR_REQS || iApprovalNeeded == Constants.APPROVAL_NEEDED_FOR_ROLES_AND_REQS)
                             iStatus = iDefaultApprovalStatus;
                     }
                 }
@@ -250,15 +250,15 @@ namespace MqHRITActionExec
 
                     switch (iAllocationRule)
                     {
-                        case 1:
+                        case Constants.ALLOCATION_RULE_FROM_STORAGE:
                             // Request storage item...
                             iStatus = Constants.ACTION_STATUS_AWAITING_STORAGE_RETRIEVAL;
                             break;
-                        case 2:
+                        case Constants.ALLOCATION_RULE_CREATE_NEW:
                             // Request asset creation...
                             iStatus = Constants.ACTION_STATUS_AWAITING_ASSET_CREATION;
                             break;
-                        case 3:
+                        case Constants.ALLOCATION_RULE_MANUAL:
                             //Just fulfill it...
                             iStatus = Constants.ACTION_STATUS_AWAITING_FULFILLMENT;
                             break;
@@ -486,7 +486,7 @@ namespace MqHRITActionExec
             {
                 int iAssetID = 0;
 
-                string sData = "SELECT [" + Constants.FLD_ID + "] FROM [tblDts] WHERE [Asset_Sub_Status]=" + 2 + " AND [Level_2]=" + iBaseAssetType
+                string sData = "SELECT [" + Constants.FLD_ID + "] FROM [tblDts] WHERE [Asset_Sub_Status]=" + Constants.RES_ASSIGNMENT_STATUS_STORAGE + " AND [Level_2]=" + iBaseAssetType
                                 + " AND [tShowInSummary]='-1' ORDER BY [" + Constants.FLD_ID + "]";
 
                 DataSet oRS = dsAssetsDat.ExecuteQuery(sData);

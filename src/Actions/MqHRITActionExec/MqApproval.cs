@@ -147,11 +147,11 @@ namespace MqHRITActionExec
         {
             try
             {
-                if (AllHiringApprovalActionsAreComplete(employeeID, MqCenUtilsNET.MqCenUtils.GetDataStore((CMqDataStoreCollection)objProject.GetAllDataStores(), (cenDataStoreType)32)))
+                if (AllHiringApprovalActionsAreComplete(employeeID, MqCenUtilsNET.MqCenUtils.GetDataStore((CMqDataStoreCollection)objProject.GetAllDataStores(), cenDataStoreType.cenDataStoreRecord)))
                 {
                     MqEventLog.LogInformation("Adding provisioning actions for " + employeeID + " because all the hiring approval actions are complete");
                     MqHRITActionExec hrit = new MqHRITActionExec();                    
-                    hrit.AddActionsToBeExecuted(MqCenUtilsNET.MqCenUtils.GetDataStore((CMqDataStoreCollection)objProject.GetAllDataStores(), (cenDataStoreType)2048), MqCenUtilsNET.MqCenUtils.GetDataStore((CMqDataStoreCollection)objProject.GetAllDataStores(), (cenDataStoreType)32), employeeID, actionEventType.provisioning, cenApp);
+                    hrit.AddActionsToBeExecuted(MqCenUtilsNET.MqCenUtils.GetDataStore((CMqDataStoreCollection)objProject.GetAllDataStores(), (cenDataStoreType)2048), MqCenUtilsNET.MqCenUtils.GetDataStore((CMqDataStoreCollection)objProject.GetAllDataStores(), cenDataStoreType.cenDataStoreRecord), employeeID, actionEventType.provisioning, cenApp);
                     CMqRecordsMgr objRecordsMgr = new CMqRecordsMgr();
                     SetEmployeeActive(employeeID, cenApp);
                 }
