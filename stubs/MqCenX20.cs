@@ -153,10 +153,6 @@ namespace MqCenX20
     {
         private readonly CMqDataStore _dataStore;
 
-        public CMqRecordsMgr()
-        {
-        }
-
         internal CMqRecordsMgr(CMqDataStore dataStore)
         {
             _dataStore = dataStore;

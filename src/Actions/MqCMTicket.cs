@@ -27,7 +27,7 @@ namespace MqHRITActionExec
 
                 actTemp.ExecStart = System.DateTime.Now;
 
-                if ((userName != "") && (sessionInfo.ToString() != "") && (project.ToString() != ""))
+                if ((userName != "") && (sessionInfo != "") && (project != ""))
                 {
                     //Before executing task, update macro fields first 
                     MqMacroHelper macroHelper = new MqMacroHelper();
@@ -93,7 +93,7 @@ namespace MqHRITActionExec
                 bool hasChanged = false;
                 bool retVal = false;
 
-                if ((userName != "") && (sessionInfo.ToString() != "") && (project.ToString() != ""))
+                if ((userName != "") && (sessionInfo != "") && (project != ""))
                 {
                     // get the current info for the Change Management ticket
                     string info = ticketsMgr.GetInfo(ticketID, fieldList, project, userName, password);

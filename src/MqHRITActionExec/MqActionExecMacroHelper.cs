@@ -44,7 +44,7 @@ namespace MqHRITActionExec
         {
             try
             {
-                return (object)_issue.Fields[fieldName].Value;
+                return _issue.Fields[fieldName].Value;
             }
             catch (Exception ex)
             {

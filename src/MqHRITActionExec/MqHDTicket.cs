@@ -38,7 +38,7 @@ namespace MqHRITActionExec
                 
 
                 actTemp.ExecStart = System.DateTime.Now;
-                if ((userName != "") && (sessionInfo.ToString() != "") && (project.ToString() != ""))
+                if ((userName != "") && (sessionInfo != "") && (project != ""))
                 {
                     
                     MqMacroHelper macroHelper = new MqMacroHelper();
@@ -106,7 +106,7 @@ namespace MqHRITActionExec
                 bool ret = false;
 
                 requestFields = "nStateID;nUserID;dLastUpdateDate;dUpdateTime";
-                if ((userName != "") && (sessionInfo.ToString() != "") && (project.ToString() != ""))
+                if ((userName != "") && (sessionInfo != "") && (project != ""))
                 {
                     string ticket = helpDesk.GetInfo(ticketID, requestFields, project, userName, password);
                     if (ticket != "")

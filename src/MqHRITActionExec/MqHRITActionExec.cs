@@ -207,11 +207,7 @@ namespace MqHRITActionExec
                 string sql = "SELECT [nID], [Job_Position], [Job_Title], [Department], [Unit], [End_Date], [End_Time] FROM [" + table + "] WHERE [Employment_Status]=" + Constants.EMP_STATUS_TERMINATED;
                 object recAffected = null;
                 cenDSConnectionReturnEnum reqType = cenDSConnectionReturnEnum.cenDSADODB;
-                Recordset rs;
-
-                rs = usersDB.GetConnection(ref reqType).Execute(sql, out recAffected, 0);
-
-                return rs;
+                return usersDB.GetConnection(ref reqType).Execute(sql, out recAffected, 0);
             }
             catch (Exception ex)
             {
@@ -306,7 +302,7 @@ namespace MqHRITActionExec
                             {
                                 if (actions.Exists(actTemp.PrevAction.ToString()))
                                 {
-                                    if (((MqAction)actions.Item(actTemp.PrevAction.ToString())).ExecStatus == Constants.ACTION_STATUS_FINISHED && actTemp.EarliestStartDate <= DateTime.Now)
+                                    if (actions.Item(actTemp.PrevAction.ToString()).ExecStatus == Constants.ACTION_STATUS_FINISHED && actTemp.EarliestStartDate <= DateTime.Now)
                                     {
                                         StartAction(cenApp, actTemp, actionsDB, project, userName, password, sessionInfo, hdProject, cmProject, execMode);
                                     }

@@ -42,7 +42,7 @@ namespace MqHRITActionExec
                         if (iOwner > 0)
                         {
                             CMqAsset objAsset = new CMqAsset();
-                            objAsset.Initialize((IMqCenApp)objCenApp);
+                            objAsset.Initialize(objCenApp);
                             bRetVal = objAsset.Assign(iAssetID, Constants.ASSIGN_TYPE_EMPLOYEE, iOwner, 0);
                         }
 
@@ -434,8 +434,7 @@ namespace MqHRITActionExec
 
                 if (iEmployeeID > 0 && sGroups != "")
                 {
-                    CMqGroupMgr objMqGroupMgr = new CMqGroupMgr();
-                    IMqGroupMgr objGroupMgr = (IMqGroupMgr)objMqGroupMgr;
+                    IMqGroupMgr objGroupMgr = new CMqGroupMgr();
                     objGroupMgr.Initialize(dsUsers.MQDataStore);
 
                     object[] aMemberOf = (object[])objGroupMgr.GetGroups(false, iEmployeeID);

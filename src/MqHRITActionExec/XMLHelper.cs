@@ -15,10 +15,9 @@ namespace MqHRITActionExec
                 s.Open(Type.Missing, ConnectModeEnum.adModeUnknown, StreamOpenOptionsEnum.adOpenStreamUnspecified, null, null);
                 s.WriteText(XMLRecordset, StreamWriteEnum.adWriteChar);
                 s.Position = 0;
-                object dummy = Type.Missing;
                 try
                 {
-                    r.Open(s, dummy, CursorTypeEnum.adOpenUnspecified, LockTypeEnum.adLockUnspecified, 0);
+                    r.Open(s, Type.Missing, CursorTypeEnum.adOpenUnspecified, LockTypeEnum.adLockUnspecified, 0);
                 }
                 finally
                 {

@@ -147,12 +147,11 @@ namespace MqHRITActionExec
         {
             try
             {
-                if (AllHiringApprovalActionsAreComplete(employeeID, MqCenUtilsNET.MqCenUtils.GetDataStore((CMqDataStoreCollection)objProject.GetAllDataStores(), cenDataStoreType.cenDataStoreRecord)))
+                if (AllHiringApprovalActionsAreComplete(employeeID, MqCenUtilsNET.MqCenUtils.GetDataStore(objProject.GetAllDataStores(), cenDataStoreType.cenDataStoreRecord)))
                 {
                     MqEventLog.LogInformation("Adding provisioning actions for " + employeeID + " because all the hiring approval actions are complete");
                     MqHRITActionExec hrit = new MqHRITActionExec();                    
-                    hrit.AddActionsToBeExecuted(MqCenUtilsNET.MqCenUtils.GetDataStore((CMqDataStoreCollection)objProject.GetAllDataStores(), (cenDataStoreType)2048), MqCenUtilsNET.MqCenUtils.GetDataStore((CMqDataStoreCollection)objProject.GetAllDataStores(), cenDataStoreType.cenDataStoreRecord), employeeID, actionEventType.provisioning, cenApp);
-                    CMqRecordsMgr objRecordsMgr = new CMqRecordsMgr();
+                    hrit.AddActionsToBeExecuted(MqCenUtilsNET.MqCenUtils.GetDataStore(objProject.GetAllDataStores(), (cenDataStoreType)2048), MqCenUtilsNET.MqCenUtils.GetDataStore(objProject.GetAllDataStores(), cenDataStoreType.cenDataStoreRecord), employeeID, actionEventType.provisioning, cenApp);
                     SetEmployeeActive(employeeID, cenApp);
                 }
                 return true;
