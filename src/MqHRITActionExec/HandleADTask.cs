@@ -9,7 +9,7 @@ namespace MqHRITActionExec
         public  bool HandleADTask(MqCenX20.IMqCenApp cenApp, MqCenX20.CMqProject actionsProject, MqAction actTemp, MqDBTools404.CMqDataStore actionsDB, string execMode)
         {
             string commandLine;
-            MqCommand mqComand;
+            MqCommand mqCommand;
             MqMacroHelper mqMacroHelper;
             MqLogToFile mqLogToFile;
 
@@ -31,8 +31,8 @@ namespace MqHRITActionExec
                     }
                     if (execMode != Constants.EXEC_MODE_LOGGING)
                     {
-                        mqComand = new MqCommand();
-                        mqComand.RunCommand(commandLine);
+                        mqCommand = new MqCommand();
+                        mqCommand.RunCommand(commandLine);
                     }
                 }
                 actTemp.ExecStatus = (int)MqAction.Status.Closed;

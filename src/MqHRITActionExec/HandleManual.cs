@@ -12,7 +12,7 @@ namespace MqHRITActionExec
         public bool HandleStartManualAction(MqCenX20.IMqCenApp cenApp, MqAction actTemp, MqDBTools404.CMqDataStore actionsDB,
             MqCenX20.CMqProject actionsProject, string execMode)
         {
-            bool retValue, supressEvents;
+            bool retValue, urlDecode;
             int setRecordID = 0;
             string toRecordInfo, fromRecordInfo;
             MqXMLHelper xmlHelper;
@@ -24,7 +24,7 @@ namespace MqHRITActionExec
             try
             {
                 retValue = false;
-                supressEvents = false;
+                urlDecode = false;
                 setRecordID = actTemp.ActionID;
                 getRecordInfo = "Comments;Summary";
                 actTemp.ExecStart = DateTime.Now;
@@ -63,7 +63,7 @@ namespace MqHRITActionExec
                 if (execMode != Constants.EXEC_MODE_LOGGING)
                 {
                     // Change the Connection action to In Progress
-                    if (recordsMgr.Update(ref toRecordInfo, ref setRecordID, ref supressEvents, false, false, ref updateFlag))
+                    if (recordsMgr.Update(ref toRecordInfo, ref setRecordID, ref urlDecode, false, false, ref updateFlag))
                     {
                         actTemp.ExecStatus = (int)MqAction.Status.Waiting;
                         retValue = actTemp.Save(actionsDB);

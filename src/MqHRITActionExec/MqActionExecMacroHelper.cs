@@ -31,7 +31,7 @@ namespace MqHRITActionExec
             }
         }
 
-        private enum fieldtype { Regex = 1, Text };
+        private enum transformationType { Regex = 1, Text };
 
         private static bool IsNumeric(string stringToTest)
         {
@@ -40,11 +40,11 @@ namespace MqHRITActionExec
             return int.TryParse(stringToTest, out result);
         }
 
-        private object GetFieldValue(Recordset _issue, object fieldName)
+        private object GetFieldValue(Recordset record, object fieldName)
         {
             try
             {
-                return _issue.Fields[fieldName].Value;
+                return record.Fields[fieldName].Value;
             }
             catch (Exception ex)
             {
@@ -80,9 +80,9 @@ namespace MqHRITActionExec
                 string transformation = MqCenUtils.IfNull(rs.Fields[Constants.FLD_TRANSFORMATION]);
                 string textToReplace = MqCenUtils.IfNull(rs.Fields[Constants.FLD_TEXT_TO_REPLACE]);
                 int transfType = MqCenUtils.IfNullL(rs.Fields[Constants.FLD_TRANSFTYPE]);
-                if (transfType == (int)fieldtype.Regex)
+                if (transfType == (int)transformationType.Regex)
                     value = TagReplacementRegex(value, transformation, textToReplace);
-                else if (transfType == (int)fieldtype.Text)
+                else if (transfType == (int)transformationType.Text)
                     value = TagReplacement(value, transformation, textToReplace);
                 rs.MoveNext();
             }

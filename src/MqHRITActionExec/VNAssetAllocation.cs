@@ -17,7 +17,7 @@ namespace MqHRITActionExec
             bool blnRetVal = false;
             string strRecordInfo;
             int lngRecordID;
-            bool blnSuppressEvents;
+            bool blnUrlDecode;
 
             try
             {
@@ -34,8 +34,8 @@ namespace MqHRITActionExec
                             ";Amount_to_Order=" + lngAmountToOrder;
 
                         lngRecordID = lngAssetID;
-                        blnSuppressEvents = false;
-                        blnRetVal = objAssetProject.Record.Update(ref strRecordInfo, ref lngRecordID, ref blnSuppressEvents, false);
+                        blnUrlDecode = false;
+                        blnRetVal = objAssetProject.Record.Update(ref strRecordInfo, ref lngRecordID, ref blnUrlDecode, false);
                     }
 
                     

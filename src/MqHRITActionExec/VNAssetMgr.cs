@@ -21,8 +21,8 @@ namespace MqHRITActionExec
                 bool bRetVal = false;
                 bool bNoResourceCatalog = false;
                 bool bNoActionsCatalog = false;
-                bool bOldOwner = false;
-                dynamic conn = objCenApp.CurrentProject.ProjectID;
+                bool bServerFiles = false;
+                dynamic oCurrentProjectID = objCenApp.CurrentProject.ProjectID;
 
                 CMqProject proResourceCatalog = OpenProject(Constants.RESOURCE_PROJECT_ID, objCenApp, ref bNoResourceCatalog);
                 CMqProject proActions = OpenProject(Constants.ACTIONS_PROJECT_ID, objCenApp, ref bNoActionsCatalog);
@@ -78,8 +78,8 @@ namespace MqHRITActionExec
                     CloseProject(Constants.ACTIONS_PROJECT_ID, objCenApp);
                 }
 
-                bOldOwner = false;
-                objCenApp.OpenProject(ref conn, ref bOldOwner);
+                bServerFiles = false;
+                objCenApp.OpenProject(ref oCurrentProjectID, ref bServerFiles);
 
                 return bRetVal;
             }

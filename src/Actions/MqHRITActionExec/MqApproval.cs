@@ -33,7 +33,7 @@ namespace MqHRITActionExec
             try
             {
                 bool blnResult = false;
-                bool blnJustInfo = true;
+                bool blnUrlDecode = true;
 
                 int intUpdateRecordID = actTemp.ActionID;
                 string strFldsToRetrieve = Constants.FLD_ACTIONS_REQ_LVL_1_APPR + delimiter +
@@ -67,7 +67,7 @@ namespace MqHRITActionExec
                         + MqCenUtils.URLEncode(objMacroHelper.ResolveMacros(MqCenUtils.IfNull(RSMqAct.Fields[2]), false, actTemp.ActionID, actionsProject, cenApp));                    
                     }
                 }
-                bool bReadOnly = false;
+                bool bRecordUpdated = false;
                 if (Constants.EXEC_MODE_LOGGING.Equals(execMode) || Constants.EXEC_MODE_NORMAL_AND_LOGGING.Equals(execMode))
                 {
                     MqLogToFile MqLog = new MqLogToFile(cenApp);
@@ -81,7 +81,7 @@ namespace MqHRITActionExec
                     }
                 }
 
-                if (!Constants.EXEC_MODE_LOGGING.Equals(execMode) && actionsRecordMgr.Update(ref strFldsToUpdate, ref intUpdateRecordID, ref blnJustInfo, false, false, ref bReadOnly))
+                if (!Constants.EXEC_MODE_LOGGING.Equals(execMode) && actionsRecordMgr.Update(ref strFldsToUpdate, ref intUpdateRecordID, ref blnUrlDecode, false, false, ref bRecordUpdated))
                 {
                     actTemp.ExecStatus = Constants.ACTION_STATUS_RUNNING;
                     blnResult = actTemp.Save(actionsDB);
